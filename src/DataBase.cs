@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 
 namespace CopyPP
 {
-    public class DataBase
+    public partial class DataBase
     {
         private string strConn;        
         private OleDbConnection con;
