@@ -260,6 +260,7 @@ namespace CopyPP
 		}
 		private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			this.Closing -= new System.ComponentModel.CancelEventHandler(this.Form1_Closing);  // Mono's Application.Exit raises Closing again
 			this.ExitApp();
 		}
 

@@ -1,3 +1,4 @@
+using System.IO;
 using Mono.Data.Sqlite;
 
 // Makes the SQLite files that the OLE DB stand-in reads as .mdb: a schema, then one row bound by parameters.
@@ -15,4 +16,11 @@ static class Db
 			cmd.ExecuteNonQuery();
 		}
 	}
+
+	public static string Schema(string name)
+	{
+		return File.ReadAllText(Path.Combine(Root, "src", name));
+	}
+
+	public static readonly string Root = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
 }
