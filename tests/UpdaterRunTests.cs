@@ -12,12 +12,16 @@ public class UpdaterRunTests : IDisposable
 	readonly string install = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 	readonly string site;
 	readonly string served;
+	readonly string program;
+	readonly string mark;
 
 	public UpdaterRunTests()
 	{
 		site = Directory.CreateDirectory(Path.Combine(install, "site")).FullName;
 		served = Path.Combine(Directory.CreateDirectory(Path.Combine(site, "soft", "update")).FullName, "newsoft.exe");
-		File.WriteAllText(Path.Combine(install, "soft.exe"), "old");
+		program = Path.Combine(install, "soft.exe");
+		mark = Path.Combine(install, "started");
+		File.WriteAllText(program, "old");
 	}
 
 	public void Dispose()
@@ -43,7 +47,7 @@ public class UpdaterRunTests : IDisposable
 		start.UseShellExecute = false;
 		start.RedirectStandardOutput = true;
 		start.EnvironmentVariables["UPDATER_BIN"] = AppDomain.CurrentDomain.BaseDirectory;
-		start.EnvironmentVariables["MARK"] = Path.Combine(install, "started");
+		start.EnvironmentVariables["MARK"] = mark;
 		using (Process run = Process.Start(start))
 		{
 			System.Threading.Tasks.Task<string> output = run.StandardOutput.ReadToEndAsync();
@@ -77,11 +81,11 @@ public class UpdaterRunTests : IDisposable
 		Run(true);
 
 		Assert.True(running.WaitForExit(5000));
-		Assert.Equal(File.ReadAllBytes(served), File.ReadAllBytes(Path.Combine(install, "soft.exe")));
+		Assert.Equal(File.ReadAllBytes(served), File.ReadAllBytes(program));
 		Assert.Equal(78, Version());
-		for (int i = 0; i < 20 && !File.Exists(Path.Combine(install, "started")); i++)
+		for (int i = 0; i < 20 && !File.Exists(mark); i++)
 			System.Threading.Thread.Sleep(250);
-		Assert.Equal("new", File.ReadAllText(Path.Combine(install, "started")));
+		Assert.Equal("new", File.ReadAllText(mark));
 		DataBase db = new DataBase(config, 1);
 		Assert.Equal("7", db.ExecuteCmdScalar(new OleDbCommand("select group_concat(cid) from ppcat")));
 		Assert.Equal("8", db.ExecuteCmdScalar(new OleDbCommand("select group_concat(cid) from ppoption")));
@@ -96,7 +100,7 @@ public class UpdaterRunTests : IDisposable
 		Assert.Contains("browser opened: http://downloads.example/soft/ppCopy.rar", Run(false));
 
 		Assert.Equal(28, Version());
-		Assert.Equal("old", File.ReadAllText(Path.Combine(install, "soft.exe")));
+		Assert.Equal("old", File.ReadAllText(program));
 		Assert.False(File.Exists(Path.Combine(install, "soft.exe.tmp")));
 	}
 
@@ -108,6 +112,6 @@ public class UpdaterRunTests : IDisposable
 		Run(true);
 
 		Assert.Equal(40, Version());
-		Assert.Equal("old", File.ReadAllText(Path.Combine(install, "soft.exe")));
+		Assert.Equal("old", File.ReadAllText(program));
 	}
 }
