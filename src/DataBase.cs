@@ -41,9 +41,8 @@ namespace CopyPP
         public DataBase()
         {
             strConn = "Provider = Microsoft.Jet.Oledb.4.0;Data Source = " + Application.StartupPath + "\\config.mdb;Jet OLEDB:Database Password=DB_PASSWORD_PLACEHOLDER";
-            // ACE is chosen only when both tests pass, so a 64-bit process on a version below 6.2
-            // still gets the Jet 4.0 provider.
-            if(GetSystemBit()==64 && isWin8())
+            // Jet 4.0 has no 64-bit build, so a 64-bit process gets ACE 12.0 on any Windows version.
+            if(GetSystemBit()==64)
             {
                 strConn = "Provider = Microsoft.ACE.OLEDB.12.0;Data Source = " + Application.StartupPath + "\\config.mdb;Jet OLEDB:Database Password=DB_PASSWORD_PLACEHOLDER";
             }
@@ -57,7 +56,7 @@ namespace CopyPP
         {
             // conStr is a file name joined to the startup folder with a backslash.
             strConn = "Provider = Microsoft.Jet.Oledb.4.0;Data Source = " + Application.StartupPath + "\\" + conStr + ";Jet OLEDB:Database Password=DB_PASSWORD_PLACEHOLDER";
-            if(GetSystemBit()==64 && isWin8())
+            if(GetSystemBit()==64)
             {
                 strConn = "Provider = Microsoft.ACE.OLEDB.12.0;Data Source = " + Application.StartupPath + "\\" + conStr + ";Jet OLEDB:Database Password=DB_PASSWORD_PLACEHOLDER";
             }
@@ -72,7 +71,7 @@ namespace CopyPP
         {
             // Here conStr is used as the full Data Source path, without the startup folder.
             strConn = "Provider = Microsoft.Jet.Oledb.4.0;Data Source = " + conStr + ";Jet OLEDB:Database Password=DB_PASSWORD_PLACEHOLDER";
-            if (GetSystemBit() == 64 && isWin8())
+            if (GetSystemBit() == 64)
             {
                 strConn = "Provider = Microsoft.ACE.OLEDB.12.0;Data Source = " + conStr + ";Jet OLEDB:Database Password=DB_PASSWORD_PLACEHOLDER";
             }
@@ -85,15 +84,15 @@ namespace CopyPP
         /// <param name="pwd"></param>
         public DataBase(string conStr, string pwd)
         {
-            // This constructor builds the connection directly and leaves strConn unassigned.
-            if(GetSystemBit()==64 && isWin8())
+            if(GetSystemBit()==64)
             {
-                con = new OleDbConnection("Provider = Microsoft.ACE.OLEDB.12.0;Data Source = " + Application.StartupPath + "\\" + conStr + ";Jet OLEDB:Database Password=" + pwd);
+                strConn = "Provider = Microsoft.ACE.OLEDB.12.0;Data Source = " + Application.StartupPath + "\\" + conStr + ";Jet OLEDB:Database Password=" + pwd;
             }
             else
             {
-                con = new OleDbConnection("Provider = Microsoft.Jet.Oledb.4.0;Data Source = " + Application.StartupPath + "\\" + conStr + ";Jet OLEDB:Database Password=" + pwd);
+                strConn = "Provider = Microsoft.Jet.Oledb.4.0;Data Source = " + Application.StartupPath + "\\" + conStr + ";Jet OLEDB:Database Password=" + pwd;
             }
+            con = new OleDbConnection(strConn);
         }
         /// <summary>
         /// 打开数据库连接
@@ -164,8 +163,14 @@ namespace CopyPP
             OleDbDataAdapter oleDbAdapter = new OleDbDataAdapter(cmd);
             DataSet dsTemp = new DataSet();
             // The result table is named by dataMember.
-            oleDbAdapter.Fill(dsTemp, dataMember);
-            con.Close();
+            try
+            {
+                oleDbAdapter.Fill(dsTemp, dataMember);
+            }
+            finally
+            {
+                con.Close();
+            }
             return dsTemp;
         }
         /// <summary>
@@ -180,8 +185,15 @@ namespace CopyPP
             OleDbConnection con = new OleDbConnection(strConn);
             cmd.Connection = con;
             con.Open();
-            object reObj = cmd.ExecuteScalar();
-            con.Close();
+            object reObj;
+            try
+            {
+                reObj = cmd.ExecuteScalar();
+            }
+            finally
+            {
+                con.Close();
+            }
             return reObj;
         }
 
@@ -240,8 +252,14 @@ namespace CopyPP
             OleDbConnection dbConnection = new OleDbConnection(strConn);
             OleDbCommand dbCmd = new OleDbCommand(strOleDb, dbConnection);
             dbConnection.Open();
-            dbCmd.ExecuteNonQuery();
-            dbConnection.Close();
+            try
+            {
+                dbCmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                dbConnection.Close();
+            }
             return 0;
         }
 
@@ -302,8 +320,14 @@ namespace CopyPP
             OleDbDataAdapter adapter = new OleDbDataAdapter(strOleDb, connection);
             DataSet ds = new DataSet();
             // With no table name given, the adapter names the first result table "Table".
-            adapter.Fill(ds);
-            connection.Close();
+            try
+            {
+                adapter.Fill(ds);
+            }
+            finally
+            {
+                connection.Close();
+            }
             return ds;
         }
 

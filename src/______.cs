@@ -26,8 +26,14 @@ namespace CopyPP
 			con4DataSet.Open();
 			OleDbDataAdapter adapter = new OleDbDataAdapter (cmd);
 			DataSet ds = new DataSet();
-			adapter.Fill (ds);
-			con4DataSet.Close();
+			try
+			{
+				adapter.Fill (ds);
+			}
+			finally
+			{
+				con4DataSet.Close();
+			}
 			return ds;
 		}
 	}

@@ -51,6 +51,7 @@ public class DataBaseTests : IDisposable
 			{
 				each.Open();
 				each.Close();
+				Assert.Single(each.Execute4DataSet("select 1").Tables["Table"].Rows);
 			}
 		}
 		finally
