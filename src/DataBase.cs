@@ -119,8 +119,7 @@ namespace CopyPP
             // The shared connection is not opened here. Call Open first, and close it only after
             // the reader is finished, because the reader holds the connection.
             cmd.Connection = con;
-            OleDbDataReader oleDbReader = cmd.ExecuteReader();
-            return oleDbReader;
+            return cmd.ExecuteReader();
         }
         /// <summary>
         /// 使用CommandText
