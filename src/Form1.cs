@@ -199,8 +199,8 @@ namespace CopyPP
 			ShowLog("正在结束本软件已运行的实例",1);
 			string filew="http://downloads.example/soft/update/"+enname+".exe";
 			ShowLog("正在下载最新版程序",1);
-			WebClient my=new WebClient();
-			my.DownloadFile(filew,filename+".tmp");  //下载新的到临时文件
+			WebClient webClient=new WebClient();
+			webClient.DownloadFile(filew,filename+".tmp");  //下载新的到临时文件
 			Process [] processes=Process.GetProcessesByName(name);
 			foreach ( Process proc in processes)
 			{
